@@ -597,6 +597,79 @@ namespace Stratosphere
             }
         }
 
+        /// <summary>
+        /// Create a new layer, named from the preset, for each selected cell and put its formula into that cell
+        /// </summary>
+        public void NewLayer(string projectId, string type)
+        {
+            Range selection = Globals.ThisAddIn.Application.Selection;
+            var project = GlobalClass.FindProject(GlobalClass.currentWorkbookId, projectId);
+            if (project == null)
+            {
+                MessageBox.Show("Stratosphere could not find an active project");
+                return;
+            }
+
+            var restClient = GlobalClass.GetRestClient();
+            var title = FirstLayerTitle();
+
+            foreach (Range cell in selection.Cells)
+            {
+                while (GlobalClass.FindLayerByTitle(GlobalClass.currentWorkbookId, projectId, title) != null)
+                {
+                    title = NextLayerTitle(title);
+                }
+
+                var layer = restClient.NewLayer(projectId, title);
+                if (layer?.Id == null)
+                {
+                    MessageBox.Show("Error adding layer to Stratosphere");
+                    return;
+                }
+
+                layer.ProjectId = projectId;
+                project.Layers.Add(layer);
+                cell.Formula = $"=Stratosphere{type}(\"{projectId}\", \"{layer.Id}\")";
+            }
+        }
+
+        /// <summary>
+        /// Layer name preset: 0 = letters (A, B, ... Z, AA, ...), 1 = numbers, starting at the preset value
+        /// </summary>
+        private static string FirstLayerTitle()
+        {
+            string preset = Properties.Settings.Default.LayerNamePresetValue;
+            if (Properties.Settings.Default.LayerNamePresetType == 1)
+            {
+                return int.TryParse(preset, out int number) ? number.ToString() : "1";
+            }
+
+            return preset.Length > 0 && preset.All(char.IsLetter) ? preset.ToUpper() : "A";
+        }
+
+        private static string NextLayerTitle(string title)
+        {
+            if (Properties.Settings.Default.LayerNamePresetType == 1)
+            {
+                return (int.Parse(title) + 1).ToString();
+            }
+
+            char[] letters = title.ToCharArray();
+            int i = letters.Length - 1;
+            for (; i >= 0 && letters[i] == 'Z'; i--)
+            {
+                letters[i] = 'A';
+            }
+
+            if (i < 0)
+            {
+                return "A" + new string(letters);
+            }
+
+            letters[i]++;
+            return new string(letters);
+        }
+
         public string GetCustomUI(string ribbonId)
         {
             return GetResourceText("Stratosphere.CustomUI.xml");

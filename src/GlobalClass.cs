@@ -33,6 +33,24 @@ namespace Stratosphere
                 pnConfiguration.SubscribeKey = Settings.Default.PubSubSubscribeKey;
                 pnConfiguration.Secure = true;
                 pubnub = new Pubnub(pnConfiguration);
+                pubnub.AddListener(new SubscribeCallbackExt(
+                    (pubnubObj, message) => PubSub_MessageCallback(JsonConvert.SerializeObject(new[] { message.Message })),
+                    (pubnubObj, presence) => { },
+                    (pubnubObj, status) =>
+                    {
+                        if (status.Error)
+                        {
+                            PubSub_Error(status.ErrorData.Throwable);
+                        }
+                        else if (status.Category == PNStatusCategory.PNConnectedCategory)
+                        {
+                            PubSub_Connected(string.Join(", ", status.AffectedChannels));
+                        }
+                        else if (status.Category == PNStatusCategory.PNDisconnectedCategory)
+                        {
+                            PubSub_Disconnected(string.Join(", ", status.AffectedChannels));
+                        }
+                    }));
             }
 
             Account account = GetAccount();

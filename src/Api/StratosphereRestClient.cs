@@ -87,7 +87,7 @@ namespace Stratosphere.Api
             if (response.ResponseStatus != ResponseStatus.Completed)
             {
                 this.IsOnline = false;
-                System.Windows.MessageBox.Show("Failed to connect to Stratosphere. Check network connectivity.", "Stratosphere");
+                System.Windows.Forms.MessageBox.Show("Failed to connect to Stratosphere. Check network connectivity.", "Stratosphere");
             }
 
             return response.Data;

@@ -1,0 +1,7 @@
+namespace Stratosphere.Api
+{
+    public enum ProjectType
+    {
+        Project
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using System.Xml.Linq;
+using Microsoft.Office.Core;
+using Microsoft.Office.Tools.Excel;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Stratosphere.Tests
+{
+    /// <summary>
+    /// Excel's part, as example/ does it: one workbook, the add-in started, its ribbon loaded; the stand-in server on 5081.
+    /// </summary>
+    public static class Host
+    {
+        public const string Token = "demotoken1001";
+
+        public static readonly Excel.Application Excel = new Excel.Application();
+
+        public static readonly RibbonUI RibbonUI = new RibbonUI();
+
+        public static readonly CustomUI Ribbon;
+
+        public static readonly XDocument RibbonXml;
+
+        static Host()
+        {
+            StratosphereServer.Program.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), 5081);
+            GlobalClass.SetJsonWebToken("");
+            Excel.AddWorkbook("Book1");
+            var addIn = new ThisAddIn(new ApplicationFactory(), Excel);
+            addIn.Start();
+            Ribbon = (CustomUI)addIn.RibbonExtensibility;
+            RibbonXml = XDocument.Parse(Ribbon.GetCustomUI("Microsoft.Excel.Workbook"));
+            Ribbon.RibbonLoad(RibbonUI);
+        }
+
+        public static IRibbonControl Control(string id, string tag = null) => new RibbonControl { Id = id, Tag = tag };
+
+        private class RibbonControl : IRibbonControl
+        {
+            public string Id { get; set; }
+
+            public string Tag { get; set; }
+        }
+    }
+
+    public class RibbonUI : IRibbonUI
+    {
+        public int Invalidations { get; private set; }
+
+        public void Invalidate() => this.Invalidations++;
+    }
+}
