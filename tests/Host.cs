@@ -11,7 +11,8 @@ using Excel = Microsoft.Office.Interop.Excel;
 namespace Stratosphere.Tests
 {
     /// <summary>
-    /// Excel's part, as example/ does it: one workbook, the add-in started, its ribbon loaded; the stand-in server on 5081.
+    /// Excel's part, as example/ does it: one workbook, the add-in started, its ribbon loaded; the stand-in server on 5081
+    /// (App.config points the PubNub stand-in there).
     /// </summary>
     public static class Host
     {
@@ -27,6 +28,9 @@ namespace Stratosphere.Tests
 
         static Host()
         {
+            // Mono's settings provider does not read applicationSettings from a test assembly's config
+            Properties.Settings.Default["ApiUrl"] = "http://localhost:5081/api";
+            Properties.Settings.Default["BaseUrl"] = "http://localhost:5081/app";
             StratosphereServer.Program.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), 5081);
             GlobalClass.SetJsonWebToken("");
             Excel.AddWorkbook("Book1");
@@ -37,6 +41,14 @@ namespace Stratosphere.Tests
             Ribbon.RibbonLoad(RibbonUI);
         }
 
+        /// <summary>Signed out, with no token kept.</summary>
+        public static void SignOut()
+        {
+            GlobalClass.PubSubUnsubscribe();
+            GlobalClass.SetJsonWebToken("");
+            GlobalClass.isLoggedIn = false;
+        }
+
         public static IRibbonControl Control(string id, string tag = null) => new RibbonControl { Id = id, Tag = tag };
 
         private class RibbonControl : IRibbonControl
@@ -45,6 +57,12 @@ namespace Stratosphere.Tests
 
             public string Tag { get; set; }
         }
+    }
+
+    /// <summary>Every test class starts the host first.</summary>
+    public abstract class HostTest
+    {
+        protected HostTest() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Host).TypeHandle);
     }
 
     public class RibbonUI : IRibbonUI

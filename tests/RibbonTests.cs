@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Stratosphere.Tests
 {
-    public class RibbonTests
+    public class RibbonTests : HostTest
     {
         [Fact]
         public void EveryCallbackInCustomUIXmlExistsWithTheSignatureItsAttributeNeeds()
