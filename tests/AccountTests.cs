@@ -12,15 +12,15 @@ namespace Stratosphere.Tests
         {
             Host.SignOut();
             var typing = User.SignIn(Host.Token);
-            Host.Ribbon.btnConnect_Click(Host.Control("btnConnect"));
+            Host.App.Click("btnConnect");
             typing.Wait();
 
             Assert.True(GlobalClass.IsLoggedIn());
             Assert.Equal("acct1001", GlobalClass.GetAccount().Id);
-            Assert.Equal("Sign Out", Host.Ribbon.btnConnect_getLabel(Host.Control("btnConnect")));
+            Assert.Equal("Sign Out", Host.App.Label(Host.App.Control("btnConnect")));
 
-            Host.Ribbon.btnConnect_Click(Host.Control("btnConnect"));
-            Assert.Equal("Sign In", Host.Ribbon.btnConnect_getLabel(Host.Control("btnConnect")));
+            Host.App.Click("btnConnect");
+            Assert.Equal("Sign In", Host.App.Label(Host.App.Control("btnConnect")));
         }
 
         [Theory]
@@ -33,13 +33,13 @@ namespace Stratosphere.Tests
             {
                 var dialog = User.Answer(f =>
                 {
-                    f.Controls["txtToken"].Text = token;
-                    User.Click(f, "btnOK");
+                    Example.Windows.Fill(f, "txtToken", token);
+                    Example.Windows.Press(f, "OK");
                 });
-                var message = User.Answer(f => f.Close(), dialog);
-                return User.Answer(f => User.Click(f, "btnCancel"), message) == dialog;
+                var message = User.Answer(f => Example.Windows.Press(f, "OK"), dialog);
+                return User.Answer(f => Example.Windows.Press(f, "Cancel"), message) == dialog;
             });
-            Host.Ribbon.btnConnect_Click(Host.Control("btnConnect"));
+            Host.App.Click("btnConnect");
 
             Assert.True(typing.Result);
             Assert.False(GlobalClass.IsLoggedIn());

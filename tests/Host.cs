@@ -1,30 +1,22 @@
 using System;
 using System.IO;
-using System.Xml.Linq;
-using Microsoft.Office.Core;
-using Microsoft.Office.Tools.Excel;
+using System.Threading;
+using Stratosphere.Example;
 using Xunit;
-using Excel = Microsoft.Office.Interop.Excel;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Stratosphere.Tests
 {
     /// <summary>
-    /// Excel's part, as example/ does it: one workbook, the add-in started, its ribbon loaded; the stand-in server on 5081
-    /// (App.config points the PubNub stand-in there).
+    /// Excel's part, as the example does it (one workbook, the add-in started, its ribbon loaded), against the stand-in
+    /// server on port 5081 (App.config points the PubNub stand-in there).
     /// </summary>
     public static class Host
     {
         public const string Token = "demotoken1001";
 
-        public static readonly Excel.Application Excel = new Excel.Application();
-
-        public static readonly RibbonUI RibbonUI = new RibbonUI();
-
-        public static readonly CustomUI Ribbon;
-
-        public static readonly XDocument RibbonXml;
+        public static readonly ExcelHost App;
 
         static Host()
         {
@@ -33,13 +25,10 @@ namespace Stratosphere.Tests
             Properties.Settings.Default["BaseUrl"] = "http://localhost:5081/app";
             StratosphereServer.Program.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), 5081);
             GlobalClass.SetJsonWebToken("");
-            Excel.AddWorkbook("Book1");
-            var addIn = new ThisAddIn(new ApplicationFactory(), Excel);
-            addIn.Start();
-            Ribbon = (CustomUI)addIn.RibbonExtensibility;
-            RibbonXml = XDocument.Parse(Ribbon.GetCustomUI("Microsoft.Excel.Workbook"));
-            Ribbon.RibbonLoad(RibbonUI);
+            App = new ExcelHost("Book1");
         }
+
+        public static Workbook Workbook => GlobalClass.FindWorkbook(GlobalClass.currentWorkbookId);
 
         /// <summary>Signed out, with no token kept.</summary>
         public static void SignOut()
@@ -49,13 +38,32 @@ namespace Stratosphere.Tests
             GlobalClass.isLoggedIn = false;
         }
 
-        public static IRibbonControl Control(string id, string tag = null) => new RibbonControl { Id = id, Tag = tag };
-
-        private class RibbonControl : IRibbonControl
+        /// <summary>Signed in with the shipped token, as after the sign-in dialog, and subscribed to the account's channel.</summary>
+        public static void SignIn()
         {
-            public string Id { get; set; }
+            GlobalClass.SetJsonWebToken(Token);
+            GlobalClass.isLoggedIn = true;
+            var connected = GlobalClass.debugLog.Length;
+            GlobalClass.PubSubSubscribe();
+            WaitFor(() => GlobalClass.debugLog.IndexOf("[Connected]: acct1001", connected) >= 0);
+        }
 
-            public string Tag { get; set; }
+        /// <summary>Types a formula into a cell, as a user would; returns the value shown.</summary>
+        public static object Type(string address, string formula)
+        {
+            App.Excel.Select(address);
+            App.Excel.ActiveCell.Formula = formula;
+            return App.Excel.ActiveCell.Value;
+        }
+
+        public static void WaitFor(Func<bool> condition)
+        {
+            for (var i = 0; i < 200 && !condition(); i++)
+            {
+                Thread.Sleep(50);
+            }
+
+            Assert.True(condition());
         }
     }
 
@@ -63,12 +71,5 @@ namespace Stratosphere.Tests
     public abstract class HostTest
     {
         protected HostTest() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(Host).TypeHandle);
-    }
-
-    public class RibbonUI : IRibbonUI
-    {
-        public int Invalidations { get; private set; }
-
-        public void Invalidate() => this.Invalidations++;
     }
 }

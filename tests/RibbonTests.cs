@@ -16,7 +16,7 @@ namespace Stratosphere.Tests
                 ["onLoad"] = typeof(void), ["onAction"] = typeof(void), ["getLabel"] = typeof(string), ["getContent"] = typeof(string),
                 ["getVisible"] = typeof(bool), ["getEnabled"] = typeof(bool), ["getImage"] = typeof(Bitmap),
             };
-            var callbacks = Host.RibbonXml.Descendants().Attributes().Where(a => returns.ContainsKey(a.Name.LocalName)).ToList();
+            var callbacks = Host.App.RibbonXml.Descendants().Attributes().Where(a => returns.ContainsKey(a.Name.LocalName)).ToList();
             Assert.Equal(21, callbacks.Select(a => a.Value).Distinct().Count());
             foreach (var attribute in callbacks)
             {
@@ -31,16 +31,46 @@ namespace Stratosphere.Tests
         [Fact]
         public void GetImageReturnsABitmapForEveryControlThatAsksForOne()
         {
-            var ids = Host.RibbonXml.Descendants().Where(e => e.Attribute("getImage") != null).Select(e => (string)e.Attribute("id")).ToList();
-            Assert.Equal(14, ids.Count);
-            Assert.All(ids, id => Assert.IsType<Bitmap>(Host.Ribbon.getImage(Host.Control(id))));
+            var controls = Host.App.Controls.Where(e => e.Attribute("getImage") != null).ToList();
+            Assert.Equal(14, controls.Count);
+            Assert.All(controls, c => Assert.IsType<Bitmap>(Host.App.Call(c, "getImage")));
         }
 
         [Fact]
         public void StartTracksTheActiveWorkbookAndMakesItCurrent()
         {
-            Assert.Equal(Host.Excel.ActiveWorkbook.Name, GlobalClass.currentWorkbookId);
-            Assert.NotNull(GlobalClass.FindWorkbook(GlobalClass.currentWorkbookId));
+            Assert.Equal(Host.App.Excel.ActiveWorkbook.Name, GlobalClass.currentWorkbookId);
+            Assert.NotNull(Host.Workbook);
+        }
+
+        [Fact]
+        public void GroupsShowAndButtonsEnableAsSignInWorkbookAndActiveCellAllow()
+        {
+            bool Visible(string id) => Host.App.Visible(Host.App.Control(id));
+            bool Enabled(string id) => Host.App.Enabled(Host.App.Control(id));
+
+            Host.SignOut();
+            Assert.False(Visible("grpProjects"));
+            Assert.False(Enabled("btnSettings"));
+            Assert.False(Visible("stratosphereMenu"));
+
+            GlobalClass.SetJsonWebToken(Host.Token);
+            GlobalClass.isLoggedIn = null;
+            Host.Workbook.Projects.Clear();
+            Assert.True(Visible("grpProjects"));
+            Assert.True(Enabled("btnSettings"));
+            Assert.False(Visible("grpLayers"));
+            Assert.False(Enabled("btnRefreshProjects"));
+
+            Host.Type("A1", "=StratosphereArea(\"proj2001\", \"lay3001\")");
+            Assert.True(Visible("grpLayers"));
+            Assert.True(Enabled("btnRefreshProjects"));
+            Assert.True(Enabled("btnViewLayer"));
+            Assert.True(Visible("viewProjectButton"));
+
+            Host.Type("A2", "=SUM(A1)");
+            Assert.False(Enabled("btnViewProject"));
+            Assert.False(Visible("viewLayerButton"));
         }
     }
 }

@@ -1,8 +1,7 @@
 using System;
-using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Stratosphere.Example;
 
 namespace Stratosphere.Tests
 {
@@ -11,39 +10,27 @@ namespace Stratosphere.Tests
     /// </summary>
     public static class User
     {
-        /// <summary>Waits for a window other than those given, then posts the answer to it; returns the window.</summary>
+        /// <summary>Waits for a window other than those given, then has the answer done in it; returns the window.</summary>
         public static Form Answer(Action<Form> answer, params Form[] except)
         {
-            for (var i = 0; i < 200; i++)
-            {
-                var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.IsHandleCreated && !except.Contains(f));
-                if (form != null)
-                {
-                    form.BeginInvoke(answer, form);
-                    return form;
-                }
-
-                Thread.Sleep(50);
-            }
-
-            throw new TimeoutException("No window opened");
+            var form = Windows.Top(10000, except) ?? throw new TimeoutException("No window opened");
+            answer(form);
+            return form;
         }
-
-        public static void Click(Form form, string button) => ((Button)form.Controls[button]).PerformClick();
 
         /// <summary>Types the token into the sign-in dialog and presses OK.</summary>
         public static Task SignIn(string token) => Task.Run(() => Answer(f =>
         {
-            f.Controls["txtToken"].Text = token;
-            Click(f, "btnOK");
+            Windows.Fill(f, "txtToken", token);
+            Windows.Press(f, "OK");
         }));
 
-        /// <summary>Runs an action that shows a message box and closes the box; returns whether one opened.</summary>
-        public static bool ClosesMessageBox(Action action)
+        /// <summary>Runs an action that shows a message box and closes the box; returns its text.</summary>
+        public static string MessageOf(Action action)
         {
-            var closing = Task.Run(() => Answer(f => f.Close()));
+            var reading = Task.Run(() => Answer(f => Windows.Press(f, "OK")));
             action();
-            return closing.Wait(10000);
+            return Windows.Describe(reading.Result);
         }
     }
 }

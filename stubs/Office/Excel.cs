@@ -54,6 +54,9 @@ namespace Microsoft.Office.Interop.Excel
             return this.ActiveWorkbook;
         }
 
+        /// <summary>The cells that hold a formula or text.</summary>
+        public Range UsedRange => this.Range(this.Formulas.Keys.ToArray());
+
         public Range Range(params string[] addresses)
         {
             return new Range(this, addresses.Select(a => a.ToUpperInvariant()).ToList());
