@@ -10,7 +10,7 @@ namespace Stratosphere.Tests
 {
     /// <summary>
     /// Excel's part, as the example does it (one workbook, the add-in started, its ribbon loaded), against the stand-in
-    /// server on port 5081 (App.config points the PubNub stand-in there).
+    /// server on port 5081.
     /// </summary>
     public static class Host
     {
@@ -23,6 +23,7 @@ namespace Stratosphere.Tests
             // Mono's settings provider does not read applicationSettings from a test assembly's config
             Properties.Settings.Default["ApiUrl"] = "http://localhost:5081/api";
             Properties.Settings.Default["BaseUrl"] = "http://localhost:5081/app";
+            Environment.SetEnvironmentVariable("PUBNUB_ORIGIN", "localhost:5081");
             StratosphereServer.Program.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), 5081);
             GlobalClass.SetJsonWebToken("");
             App = new ExcelHost("Book1");
@@ -38,11 +39,19 @@ namespace Stratosphere.Tests
             GlobalClass.isLoggedIn = false;
         }
 
-        /// <summary>Signed in with the shipped token, as after the sign-in dialog, and subscribed to the account's channel.</summary>
-        public static void SignIn()
+        /// <summary>Signed in with the shipped token, as after the sign-in dialog, and no project in the workbook yet.</summary>
+        public static void NewWorkbookSignedIn()
         {
+            GlobalClass.PubSubUnsubscribe();
             GlobalClass.SetJsonWebToken(Token);
             GlobalClass.isLoggedIn = true;
+            Workbook.Projects.Clear();
+        }
+
+        /// <summary>As NewWorkbookSignedIn, and subscribed to the account's channel.</summary>
+        public static void SignIn()
+        {
+            NewWorkbookSignedIn();
             var connected = GlobalClass.debugLog.Length;
             GlobalClass.PubSubSubscribe();
             WaitFor(() => GlobalClass.debugLog.IndexOf("[Connected]: acct1001", connected) >= 0);
@@ -55,6 +64,8 @@ namespace Stratosphere.Tests
             App.Excel.ActiveCell.Formula = formula;
             return App.Excel.ActiveCell.Value;
         }
+
+        public static Api.Layer Layer(string projectId, string layerId) => GlobalClass.FindLayer(GlobalClass.currentWorkbookId, projectId, layerId);
 
         public static void WaitFor(Func<bool> condition)
         {

@@ -25,12 +25,21 @@ namespace Stratosphere.Tests
             Windows.Press(f, "OK");
         }));
 
-        /// <summary>Runs an action that shows a message box and closes the box; returns its text.</summary>
+        /// <summary>Runs an action that shows a message box and presses its OK; returns what the box said.</summary>
         public static string MessageOf(Action action)
         {
-            var reading = Task.Run(() => Answer(f => Windows.Press(f, "OK")));
+            var reading = Task.Run(() =>
+            {
+                var message = string.Empty;
+                Answer(f =>
+                {
+                    message = Windows.Describe(f);
+                    Windows.Press(f, "OK");
+                });
+                return message;
+            });
             action();
-            return Windows.Describe(reading.Result);
+            return reading.Result;
         }
     }
 }

@@ -68,11 +68,15 @@ namespace Microsoft.Office.Interop.Excel
             this.Selection = this.Range(addresses);
         }
 
+        /// <summary>Recalculates every cell; as in Excel, one call at a time, whichever thread it comes from.</summary>
         public void CalculateFull()
         {
-            foreach (var address in this.Formulas.Keys)
+            lock (this.Formulas)
             {
-                this.Calculate(address);
+                foreach (var address in this.Formulas.Keys)
+                {
+                    this.Calculate(address);
+                }
             }
         }
 
@@ -137,10 +141,13 @@ namespace Microsoft.Office.Interop.Excel
 
             set
             {
-                foreach (var address in this.Addresses)
+                lock (this.application.Formulas)
                 {
-                    this.application.Formulas[address] = value;
-                    this.application.Calculate(address);
+                    foreach (var address in this.Addresses)
+                    {
+                        this.application.Formulas[address] = value;
+                        this.application.Calculate(address);
+                    }
                 }
             }
         }

@@ -5,7 +5,7 @@ namespace PubnubApi
 {
     using System;
     using System.Collections.Generic;
-    using System.Configuration;
+    using System.IO;
     using System.Net;
     using System.Threading;
     using System.Threading.Tasks;
@@ -20,8 +20,8 @@ namespace PubnubApi
 
         public bool Secure { get; set; }
 
-        /// <summary>Host and port of the relay: the appSettings key PubnubOrigin, else the stub server's default.</summary>
-        public string Origin { get; set; } = ConfigurationManager.AppSettings["PubnubOrigin"] ?? "localhost:5080";
+        /// <summary>Host and port of the relay: the environment variable PUBNUB_ORIGIN, else the stub server's default.</summary>
+        public string Origin { get; set; } = Environment.GetEnvironmentVariable("PUBNUB_ORIGIN") ?? "localhost:5080";
     }
 
     public class PNException : Exception
@@ -177,30 +177,41 @@ namespace PubnubApi
             {
                 try
                 {
-                    using (var client = new WebClient())
+                    // An unsubscribe aborts the poll, which frees its connection at once
+                    var request = WebRequest.Create(this.Url("subscribe/" + Uri.EscapeDataString(channel) + "/" + timetoken));
+                    JObject reply;
+                    using (cancel.Register(request.Abort))
+                    using (var response = request.GetResponse())
+                    using (var reader = new StreamReader(response.GetResponseStream()))
                     {
-                        var reply = JObject.Parse(client.DownloadString(this.Url("subscribe/" + Uri.EscapeDataString(channel) + "/" + timetoken)));
-                        if (cancel.IsCancellationRequested)
-                        {
-                            return;
-                        }
+                        reply = JObject.Parse(reader.ReadToEnd());
+                    }
 
-                        timetoken = (long)reply["t"];
-                        if (!connected)
-                        {
-                            connected = true;
-                            this.Announce(this.Status(PNStatusCategory.PNConnectedCategory, channel, null));
-                        }
+                    if (cancel.IsCancellationRequested)
+                    {
+                        return;
+                    }
 
-                        foreach (var message in reply["m"])
-                        {
-                            var result = new PNMessageResult<object> { Message = message, Channel = channel, Timetoken = timetoken };
-                            this.Listeners().ForEach(l => l.MessageCallback?.Invoke(this, result));
-                        }
+                    timetoken = (long)reply["t"];
+                    if (!connected)
+                    {
+                        connected = true;
+                        this.Announce(this.Status(PNStatusCategory.PNConnectedCategory, channel, null));
+                    }
+
+                    foreach (var message in reply["m"])
+                    {
+                        var result = new PNMessageResult<object> { Message = message, Channel = channel, Timetoken = timetoken };
+                        this.Listeners().ForEach(l => l.MessageCallback?.Invoke(this, result));
                     }
                 }
                 catch (Exception ex)
                 {
+                    if (cancel.IsCancellationRequested)
+                    {
+                        return;
+                    }
+
                     connected = false;
                     this.Announce(this.Status(PNStatusCategory.PNNetworkIssuesCategory, channel, ex));
                     cancel.WaitHandle.WaitOne(1000);

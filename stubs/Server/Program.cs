@@ -213,11 +213,11 @@ namespace StratosphereServer
             {
                 while (true)
                 {
-                    var found = this.messages.Where(m => m.Item1 > after && m.Item2 == channel).ToList();
+                    var found = after == 0 ? new List<Tuple<long, string, JToken>>() : this.messages.Where(m => m.Item1 > after && m.Item2 == channel).ToList();
                     var wait = deadline - DateTime.UtcNow;
                     if (after == 0 || found.Count > 0 || wait <= TimeSpan.Zero)
                     {
-                        return new JObject { ["t"] = after == 0 || found.Count == 0 ? Math.Max(after, this.timetoken) : found.Last().Item1, ["m"] = new JArray(found.Select(m => m.Item3)) };
+                        return new JObject { ["t"] = found.Count == 0 ? Math.Max(after, this.timetoken) : found.Last().Item1, ["m"] = new JArray(found.Select(m => m.Item3)) };
                     }
 
                     Monitor.Wait(this.gate, wait);
