@@ -31,11 +31,7 @@ namespace Stratosphere.Tests
             Host.SignOut();
             var typing = Task.Run(() =>
             {
-                var dialog = User.Answer(f =>
-                {
-                    Example.Windows.Fill(f, "txtToken", token);
-                    Example.Windows.Press(f, "OK");
-                });
+                var dialog = User.TypeToken(token);
                 var message = User.Answer(f => Example.Windows.Press(f, "OK"), dialog);
                 return User.Answer(f => Example.Windows.Press(f, "Cancel"), message) == dialog;
             });

@@ -18,12 +18,14 @@ namespace Stratosphere.Tests
             return form;
         }
 
-        /// <summary>Types the token into the sign-in dialog and presses OK.</summary>
-        public static Task SignIn(string token) => Task.Run(() => Answer(f =>
+        /// <summary>Waits for the sign-in dialog, types the token and presses OK; returns the dialog.</summary>
+        public static Form TypeToken(string token) => Answer(f =>
         {
             Windows.Fill(f, "txtToken", token);
             Windows.Press(f, "OK");
-        }));
+        });
+
+        public static Task SignIn(string token) => Task.Run(() => TypeToken(token));
 
         /// <summary>Runs an action that shows a message box and presses its OK; returns what the box said.</summary>
         public static string MessageOf(Action action)

@@ -65,10 +65,6 @@ namespace PubnubApi
     public class PNMessageResult<T>
     {
         public T Message { get; set; }
-
-        public string Channel { get; set; }
-
-        public long Timetoken { get; set; }
     }
 
     public class PNPresenceEventResult
@@ -201,7 +197,7 @@ namespace PubnubApi
 
                     foreach (var message in reply["m"])
                     {
-                        var result = new PNMessageResult<object> { Message = message, Channel = channel, Timetoken = timetoken };
+                        var result = new PNMessageResult<object> { Message = message };
                         this.Listeners().ForEach(l => l.MessageCallback?.Invoke(this, result));
                     }
                 }

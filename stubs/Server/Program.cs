@@ -110,7 +110,8 @@ namespace StratosphereServer
             var route = method + " " + string.Join("/", path.Skip(1).Select((part, i) => i == 1 && path[1] == "projects" ? "{id}" : part));
             var projects = this.Projects().Where(p => (string)p["accountId"] == (string)account["id"]).ToList();
             var project = path.Length > 2 && path[1] == "projects" ? projects.FirstOrDefault(p => (string)p["id"] == path[2]) : null;
-            var title = method == "POST" ? (string)JObject.Parse(body)["title"] : null;
+            var posted = method == "POST" ? JObject.Parse(body) : new JObject();
+            var title = (string)posted["title"];
             switch (route)
             {
                 case "GET users/me":
@@ -125,7 +126,7 @@ namespace StratosphereServer
                         return Error(400, "bad_request", "A project needs a title", out reply);
                     }
 
-                    project = new JObject { ["id"] = NewId("proj"), ["accountId"] = account["id"], ["title"] = title, ["type"] = (string)JObject.Parse(body)["type"] ?? "project", ["shared"] = false, ["layers"] = new JArray() };
+                    project = new JObject { ["id"] = NewId("proj"), ["accountId"] = account["id"], ["title"] = title, ["type"] = (string)posted["type"] ?? "project", ["shared"] = false, ["layers"] = new JArray() };
                     lock (this.gate)
                     {
                         ((JArray)this.data["projects"]).Add(project);
