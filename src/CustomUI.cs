@@ -628,7 +628,11 @@ namespace Stratosphere
                 }
 
                 layer.ProjectId = projectId;
-                project.Layers.Add(layer);
+                if (GlobalClass.FindLayer(GlobalClass.currentWorkbookId, projectId, layer.Id) == null)
+                {
+                    project.Layers.Add(layer);
+                }
+
                 cell.Formula = $"=Stratosphere{type}(\"{projectId}\", \"{layer.Id}\")";
             }
         }

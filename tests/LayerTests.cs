@@ -34,15 +34,30 @@ namespace Stratosphere.Tests
         }
 
         [Fact]
-        public void AddNewAreaCreatesTheNextFreePresetLayerForEachSelectedCell()
+        public void AddNewAreaCreatesTheNextFreePresetLayerForEachSelectedCellOnce()
         {
-            Host.NewWorkbookSignedIn();
-            Host.Type("D1", "=StratosphereTitle(\"proj2001\", \"lay3001\")");
+            // Subscribed, with one live update handled first: the new layers' layer_added messages race the REST replies
+            Host.SignIn();
+            Host.Type("D1", "=StratosphereArea(\"proj2001\", \"lay3001\")");
+            LiveUpdateHandled(200);
             Host.App.Excel.Select("D2", "D3");
             Host.App.OpenMenu("mnuArea");
             Host.App.Click("project-proj2001-new-layer-Area");
             Assert.Equal(new[] { "C", "D" }, TitlesIn("Area", "proj2001", "D2", "D3"));
             Assert.Equal(0m, Host.App.Excel.Range("D2").Value);
+
+            // Messages are handled in order: once a later update is, both layer_added messages are
+            LiveUpdateHandled(300);
+            var ids = GlobalClass.FindProject(GlobalClass.currentWorkbookId, "proj2001").Layers.Select(l => l.Id).ToList();
+            Assert.All(new[] { "D2", "D3" }, c => Assert.Single(ids, id => Host.App.Excel.Range(c).Formula.Contains(id)));
+            Host.SignOut();
+        }
+
+        private static void LiveUpdateHandled(decimal area)
+        {
+            Assert.True(GlobalClass.PubSubPublish(new { action = "layer_updated", values = new { id = "lay3001", projectId = "proj2001", title = "A", area, length = 44.2, count = 6 } }));
+            Host.WaitFor(() => area.Equals(Host.App.Excel.Range("D1").Value));
+            Host.App.Excel.CalculateFull(); // one at a time: this waits for the update's own recalculation to end
         }
 
         [Theory]

@@ -77,6 +77,7 @@ namespace StratosphereServer
             var bytes = Encoding.UTF8.GetBytes(reply.ToString(Formatting.None));
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/json; charset=utf-8";
+            context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
         }
