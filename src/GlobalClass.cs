@@ -302,7 +302,7 @@ namespace Stratosphere
 
             StratosphereRestClient client = GlobalClass.GetRestClient();
 
-            if (project == null)
+            if (project == null && workbook != null)
             {
                 project = client.GetProject(projectId);
 

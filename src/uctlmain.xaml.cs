@@ -86,13 +86,13 @@ namespace Stratosphere
                 return;
             }
 
-            workbook.Projects.Clear();
-
             var listView = this.FindName("lstProjects") as ListView;
             if (listView.ItemsSource == null || !GlobalClass.IsLoggedIn())
             {
                 return;
             }
+
+            workbook.Projects.Clear();
 
             var restClient = GlobalClass.GetRestClient();
 
@@ -179,7 +179,7 @@ namespace Stratosphere
             var workbook = GlobalClass.FindWorkbook(GlobalClass.currentWorkbookId);
             GlobalClass.UpdateDebugLog("DEBUG INFO", "Current Workbook: " + GlobalClass.currentWorkbookId);
             GlobalClass.UpdateDebugLog("DEBUG INFO", "Current Project: " + project.Id);
-            GlobalClass.UpdateDebugLog("DEBUG INFO", "Project List: " + workbook.Projects.Count.ToString());
+            GlobalClass.UpdateDebugLog("DEBUG INFO", "Project List: " + workbook?.Projects.Count.ToString());
 
             if (openProject)
             {
