@@ -397,14 +397,14 @@ namespace Stratosphere
                     case "selectProjectsButton":
                         {
                             var managementForm = new frmMain("projects");
-                            var formResult = managementForm.ShowDialog();
+                            managementForm.ShowDialog();
                         }
                         break;
 
                     case "addNewProjectButton":
                         {
                             var managementForm = new frmMain("newproject");
-                            var formResult = managementForm.ShowDialog();
+                            managementForm.ShowDialog();
                         }
                         break;
 
