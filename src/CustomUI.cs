@@ -500,19 +500,19 @@ namespace Stratosphere
                 return "";
             }
 
-            var mnuTextBuilder = new XElement(this.xmlNamespace + "menu");
+            var contextMenu = new XElement(this.xmlNamespace + "menu");
 
-            mnuTextBuilder.Add(
+            contextMenu.Add(
                 this.CreateRibbonItem(
                     "button",
                     "Select Projects",
                     "selectProjectsButton"));
-            mnuTextBuilder.Add(
+            contextMenu.Add(
                 this.CreateRibbonItem(
                     "button",
                     "Add New Project",
                     "addNewProjectButton"));
-            mnuTextBuilder.Add(
+            contextMenu.Add(
                 this.CreateRibbonItem(
                     "menuSeparator",
                     null,
@@ -521,11 +521,11 @@ namespace Stratosphere
             if (activeWorkbook.Projects.Count == 1)
             {
                 this.AddProjectMenuItems(
-                    mnuTextBuilder,
+                    contextMenu,
                     activeWorkbook.Projects.First(),
                     selection.Count);
 
-                return mnuTextBuilder.ToString();
+                return contextMenu.ToString();
             }
 
             foreach (var p in activeWorkbook.Projects)
@@ -537,10 +537,10 @@ namespace Stratosphere
 
                 this.AddProjectMenuItems(menuItem, p, selection.Count);
 
-                mnuTextBuilder.Add(menuItem);
+                contextMenu.Add(menuItem);
             }
 
-            return mnuTextBuilder.ToString();
+            return contextMenu.ToString();
         }
 
         private void AddProjectMenuItems(XElement parentMenu, Project project, int cellCount)
@@ -582,7 +582,7 @@ namespace Stratosphere
                         this.CreateRibbonItem(
                             "button",
                             title,
-                            "insertStratosphereFormula-" + title + "-" + project.Id + "-" + l.Id));
+                            LayerMenuStratosphereFormulaButtonTagPrefix + "-" + title + "-" + project.Id + "-" + l.Id));
                 }
 
                 AddFormulaButton("Title");
